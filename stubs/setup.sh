@@ -11,8 +11,9 @@ if ! command -v certmgr >/dev/null || ! command -v openssl >/dev/null || [ ! -e 
 fi
 mkdir -p pki
 cd pki
+# Each CA gets a subject name of its own: Mono's trust store keeps one CA a name.
 if [ ! -f ra.pfx ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -subj "/CN=Enrollment Stand-in CA"
+    openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -subj "/CN=Enrollment Stand-in CA $(openssl rand -hex 4)"
     openssl req -newkey rsa:2048 -nodes -keyout server.key -out server.csr -subj "/CN=localhost"
     printf "subjectAltName=DNS:localhost,IP:127.0.0.1,IP:::1\nextendedKeyUsage=serverAuth\n" > server.ext
     openssl x509 -req -in server.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 3650 -extfile server.ext -out server.crt
