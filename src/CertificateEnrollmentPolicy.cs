@@ -30,6 +30,7 @@ namespace IXVEVO.OBRANO.CertificateEnrollmentPolicy
         }
     }
 
+    // [XmlElement] repeats the body member's namespace, where Mono's WCF client takes it from.
     [MessageContract(IsWrapped = false)]
     public class requestPoliciesRequest
     {

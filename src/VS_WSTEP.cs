@@ -37,6 +37,7 @@ namespace IXVEVO.OBRANO.VS_WSTEP
         }
     }
 
+    // [XmlElement] repeats the body member's namespace, where Mono's WCF client takes it from.
     [MessageContract(IsWrapped = false)]
     public class RequestSecurityToken
     {

@@ -29,12 +29,11 @@ namespace IXVEVO.OBRANO.Tests
 
         private CertificateEnrollData EnrollData(string profileOid)
         {
-            var values = new[] { "Enrollment RA", profileOid };
+            var names = provider.ExtendedParameters.Select(parameter => parameter.Name).ToArray();
             return new CertificateEnrollData
             {
                 ClientRequestId = Guid.NewGuid().ToString(),
-                ExtendedParams = provider.ExtendedParameters.Select((parameter, index) => new { parameter.Name, Value = values[index] })
-                    .ToDictionary(parameter => parameter.Name, parameter => parameter.Value),
+                ExtendedParams = new Dictionary<string, string> { { names[0], "Enrollment RA" }, { names[1], profileOid } },
                 CsrString = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.csr")),
                 PkiCsrParameters = new PkiCsrParameters
                 {
