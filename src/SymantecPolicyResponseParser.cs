@@ -153,13 +153,13 @@ namespace IXVEVO.OBRANO
        
 
         /// <summary>
-        /// Method to convert requestPolicesResponse to string
+        /// Method to convert the getPoliciesResponse of a requestPolicesResponse to string
         /// </summary>
         private string GetPolicyAsString(requestPoliciesResponse response)
         {
             var policyBuilder = new StringWriter();
-            var serializer = new XmlSerializer(response.GetType());
-            serializer.Serialize(policyBuilder, response);
+            var serializer = new XmlSerializer(response.getPoliciesResponse.GetType());
+            serializer.Serialize(policyBuilder, response.getPoliciesResponse);
             return policyBuilder.ToString();
         }
 

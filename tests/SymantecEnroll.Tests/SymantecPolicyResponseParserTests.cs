@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IXVEVO.OBRANO.CertificateEnrollmentPolicy;
 using Xunit;
 
 namespace IXVEVO.OBRANO.Tests
@@ -42,7 +43,12 @@ namespace IXVEVO.OBRANO.Tests
         [Fact]
         public void ReadsAStoredProfile()
         {
-            var parser = new SymantecPolicyResponseParser(PolicyXml);
+            // The copy kept in PolicyXML of a parser built from a service response reads back the same.
+            var response = new requestPoliciesResponse
+            {
+                getPoliciesResponse = new SymantecPolicyResponseParser(PolicyXml).GetPoliciesResponse
+            };
+            var parser = new SymantecPolicyResponseParser(new SymantecPolicyResponseParser(response).PolicyXML);
 
             Assert.Equal(4096, parser.GetKeySize());
             Assert.Equal("1.2.840.113549.1.1.1", parser.GetKeyGenAlgorithmFromPolicy());
