@@ -528,9 +528,7 @@ namespace IXVEVO.OBRANO
                 (ClientSection)
                     ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location)
                         .GetSection("system.serviceModel/client");
-            var serviceModelSectionGroup =
-                (System.ServiceModel.Configuration.ClientSection)(section);
-            var endpoints = serviceModelSectionGroup.Endpoints;
+            var endpoints = section.Endpoints;
             var endPointAddress = string.Empty;
             var servicetokenaddress = string.Empty;
 
