@@ -181,10 +181,9 @@ namespace IXVEVO.OBRANO
             int keySize = symantecPolicyResponseParser.GetKeySize();
             Logger.Debug("The key size in the certificate profile is " + keySize);
             symantecPolicyResponseParser.GetKeyGenAlgorithmFromPolicy();
-            Dictionary<string, bool?> paramList = new Dictionary<string, bool?>();
             // Keys are attribute names with any leading "$" stripped; the value is the profile's
             // mandatory flag, which may be null.
-            paramList = symantecPolicyResponseParser.GetNameValuePairFromPolicy();
+            Dictionary<string, bool?> paramList = symantecPolicyResponseParser.GetNameValuePairFromPolicy();
 
             // Extended parameters were already dereferenced by GetParamValue above, so this check
             // only matters for the later exception type.
