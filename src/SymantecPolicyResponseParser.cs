@@ -97,8 +97,7 @@ namespace IXVEVO.OBRANO
                             var key = subjectAlternativeNames.attributeNameValue.Value.StartsWith("$")
                                 ? subjectAlternativeNames.attributeNameValue.Value.Substring(1)
                                 : subjectAlternativeNames.attributeNameValue.Value;
-                            bool? value = false;
-                            if (!(nameValuepair.ContainsKey(key) && nameValuepair.TryGetValue(key, out value)))
+                            if (!nameValuepair.ContainsKey(key))
                             {
                                 nameValuepair.Add(key,
                                 subjectAlternativeNames.attributeNameValueProperty.mandatory);
@@ -112,8 +111,7 @@ namespace IXVEVO.OBRANO
                     // Unlike the other sections, the seat ID name is used as is without stripping
                     // "$".
                     var data = attributes.seatIdInfo.attributeNameValue.Value;
-                    bool? isInDictionary = false;
-                    if (!(nameValuepair.ContainsKey(data) && nameValuepair.TryGetValue(data, out isInDictionary)))
+                    if (!nameValuepair.ContainsKey(data))
                     {
                         nameValuepair.Add(attributes.seatIdInfo.attributeNameValue.Value, attributes.seatIdInfo.attributeNameValueProperty.mandatory);
                     }
@@ -126,8 +124,7 @@ namespace IXVEVO.OBRANO
                         var data = SearchCertAttValuePair.attributeNameValue.Value.StartsWith("$")
                             ? SearchCertAttValuePair.attributeNameValue.Value.Substring(1)
                             : SearchCertAttValuePair.attributeNameValue.Value;
-                        bool? value = false;
-                        if (!(nameValuepair.ContainsKey(data) && nameValuepair.TryGetValue(data, out value)))
+                        if (!nameValuepair.ContainsKey(data))
                         {
                             nameValuepair.Add(data,
                                 SearchCertAttValuePair.attributeNameValueProperty.mandatory);
