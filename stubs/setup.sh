@@ -17,7 +17,11 @@ if [ ! -f ra.pfx ]; then
     openssl req -newkey rsa:2048 -nodes -keyout server.key -out server.csr -subj "/CN=localhost"
     printf "subjectAltName=DNS:localhost,IP:127.0.0.1,IP:::1\nextendedKeyUsage=serverAuth\n" > server.ext
     openssl x509 -req -in server.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 3650 -extfile server.ext -out server.crt
-    openssl req -newkey rsa:2048 -nodes -keyout ra.key -out ra.csr -subj "/CN=Enrollment RA"
+    # Mono's TLS client drops an RA key any of whose private numbers is shorter than full size: draw until none is.
+    until [ "$(openssl rsa -in ra.key -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER | awk -F: '/INTEGER/ { printf "%d ", length($NF) }')" = "2 512 6 512 256 256 256 256 256 " ]; do
+        openssl genrsa -out ra.key 2048
+    done
+    openssl req -new -key ra.key -out ra.csr -subj "/CN=Enrollment RA"
     printf "extendedKeyUsage=clientAuth\n" > ra.ext
     openssl x509 -req -in ra.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 3650 -extfile ra.ext -out ra.crt
     openssl pkcs12 -export -in ra.crt -inkey ra.key -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:enrollment -out ra.pfx
